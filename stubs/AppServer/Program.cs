@@ -51,9 +51,13 @@ namespace AppServer
         {
             string login = pDataIN != null && pDataIN.Length > 0 ? Text(pDataIN[0]) : "";
             pDataOUT = new object[] { login };
-            pStError = login == "" ? "Usuario no informado" : "";
-            if (login == "") return 1;
+            if (login == "")
+            {
+                pStError = "Usuario no informado";
+                return 1;
+            }
             user = login;
+            pStError = "";
             Console.WriteLine(user + "|ProgramLogin");
             return 0;
         }
