@@ -181,7 +181,8 @@ public class KNmSpargTests : IDisposable
     public void ActualizarSalidas_sends_the_program_code()
     {
         LoggedIn("ana").ActualizarSalidas("PROG1");
-        lock (printed) Assert.Contains("ana||ActualizarSalidas|PROG1", printed.ToString());
+        // The server's output is read asynchronously, so its line may arrive after the reply.
+        Assert.True(SpinWait.SpinUntil(() => { lock (printed) return printed.ToString().Contains("ana||ActualizarSalidas|PROG1"); }, 10000));
     }
 
     [Fact]
