@@ -123,23 +123,10 @@ namespace KNmSpargBD
 
                 return _AS_ApplyUpdates;
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
-                InicializaServer();
-
-                object _AS_ApplyUpdates;
-
-                _AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta,
-                                    MaxErrors, out ErrorCount,
-                                    ref OwnerData);
-
-
-                if (_AS_ApplyUpdates == null)
-                {
-                    return DBNull.Value;
-                }
-
-                return _AS_ApplyUpdates;
+                // The server may have applied the delta before the timeout, so it is not sent again.
+                throw new COMException(te.GetType().FullName + Message);
             }
             catch (Exception error)
             {
@@ -637,24 +624,10 @@ namespace KNmSpargBD
                 // Retorna valor de vuelta
                 return iApoyo;
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
-                // refrescar los params de conexión
-                InicializaServer();
-
-                Object[] arr3 = (Object[])pDataIN;
-
-                // Define un objeto, que será retornado y el error que se manda si es que hay
-                object[] TmpObj;
-
-                // Ejecuta del lado del servicio, la función EjecutarSQL
-                int iApoyo = com.EjecutarSQL(arr3, out TmpObj, out pStError);
-
-                // Formatea el objeto de "vuelta"
-                pDataOUT = TmpObj;
-
-                // Retorna valor de vuelta
-                return iApoyo;
+                // The server may have run the statement before the timeout, so it is not run again.
+                throw new COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception error)
             {

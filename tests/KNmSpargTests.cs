@@ -3,7 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using System.Text;
 using KNmSpargBD;
@@ -69,6 +71,15 @@ public class KNmSpargTests : IDisposable
         return server;
     }
 
+    // Freezes the server for three seconds and gives the client's next call one second, so that the
+    // call times out with its request sent and the server runs it once it resumes.
+    void Freeze(KNmSparg server)
+    {
+        ((IContextChannel)typeof(KNmSparg).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).OperationTimeout = TimeSpan.FromSeconds(1);
+        Process.Start("kill", "-STOP " + host.Id).WaitForExit();
+        ThreadPool.QueueUserWorkItem(state => { Thread.Sleep(3000); Process.Start("kill", "-CONT " + host.Id); });
+    }
+
     static string Text(object packet)
     {
         return Encoding.UTF8.GetString((byte[])packet);
@@ -111,11 +122,15 @@ public class KNmSpargTests : IDisposable
     [Fact]
     public void AS_ApplyUpdates_returns_DBNull_for_a_null_result_with_errors_and_owner_data()
     {
+        KNmSparg server = LoggedIn("ana");
         int errorCount;
         object ownerData = "od";
-        Assert.Equal(DBNull.Value, LoggedIn("ana").AS_ApplyUpdates("clientes", Encoding.UTF8.GetBytes("delta"), 3, out errorCount, ref ownerData));
+        Assert.Equal(DBNull.Value, server.AS_ApplyUpdates("clientes", Encoding.UTF8.GetBytes("delta"), 3, out errorCount, ref ownerData));
         Assert.Equal(0, errorCount);
         Assert.Equal("ana||AS_ApplyUpdates|clientes|delta|3|od", ownerData);
+        // A delta whose call timed out is not applied again.
+        Freeze(server);
+        Assert.Equal("System.TimeoutException" + Inactividad, Assert.Throws<COMException>(() => server.AS_ApplyUpdates("clientes", Encoding.UTF8.GetBytes("delta"), 3, out errorCount, ref ownerData)).Message);
     }
 
     [Fact]
@@ -212,24 +227,23 @@ public class KNmSpargTests : IDisposable
     [Fact]
     public void EjecutarSQL_returns_code_output_and_error()
     {
+        KNmSparg server = LoggedIn("ana");
         object dataOut;
         string error;
-        Assert.Equal(0, LoggedIn("ana").EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
+        Assert.Equal(0, server.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
         Assert.Equal(new object[] { "ana||EjecutarSQL|select 1" }, (object[])dataOut);
         Assert.Equal("", error);
+        // A statement whose call timed out is not run again.
+        Freeze(server);
+        Assert.Equal("System.TimeoutException  " + Inactividad, Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "insert" }, out dataOut, out error)).Message);
     }
 
     [Fact]
     public void Lost_session_reconnects_and_replays_the_login()
     {
         KNmSparg server = LoggedIn("ana");
-        object dataOut, parameters = "p", ownerData = "od";
-        string error;
+        object parameters = "p", ownerData = "od";
         int recsOut;
-        StopServer();
-        StartServer();
-        Assert.Equal(0, server.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
-        Assert.Equal(new object[] { "ana||EjecutarSQL|select 1" }, (object[])dataOut);
         StopServer();
         StartServer();
         Assert.Equal("ana||AS_GetRecords|clientes|1|0||p|od", Text(server.AS_GetRecords("clientes", 1, out recsOut, 0, null, ref parameters, ref ownerData)));
