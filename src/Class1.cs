@@ -639,8 +639,12 @@ namespace KNmSpargBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the previous one. Every reconnect goes through
+            // Aborts the previous channel before replacing it. Every reconnect goes through
             // here, so the stored values must be the ones the channel was built from.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 
