@@ -15,7 +15,7 @@ namespace KNmSpargBD
     [ComVisible(true)]
     public interface IKNmSparg
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -53,8 +53,8 @@ namespace KNmSpargBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace KNmSpargBD
             // Rebuilds the channel from the stored address values, so Set_Appserver must have run
             // once before any reconnect; otherwise both values are null when passed to the
             // wrapper.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             // Replays the login with the input kept by the last ProgramLogin call. A return of 1
             // is treated as failure and surfaces g_Txterror to the client; ProgramLogin returns 0
@@ -635,17 +635,17 @@ namespace KNmSpargBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // Aborts the previous channel before replacing it. Every reconnect goes through
             // here, so the stored values must be the ones the channel was built from.
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IAppServerService>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

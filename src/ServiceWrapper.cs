@@ -3,15 +3,14 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Builds the WCF channel to the application server at net.tcp://{valueA}:{valueB}/KNmSpargWCF,
-    /// where valueA is the server's host and valueB its port.
+    /// Builds the WCF channel to the application server at net.tcp://{host}:{port}/KNmSpargWCF.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmSpargWCF"));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/KNmSpargWCF"));
             Channel = factory.CreateChannel();
         }
 
