@@ -40,7 +40,7 @@ namespace KNmSpargBD
         /// Text shown to the client when a call fails through a timeout or a lost connection and is
         /// not retried.
         /// </summary>
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         private IAppServerService com;
 
         // constructor
@@ -126,7 +126,7 @@ namespace KNmSpargBD
             catch (TimeoutException te)
             {
                 // The server may have applied the delta before the timeout, so it is not sent again.
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -244,7 +244,7 @@ namespace KNmSpargBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -271,7 +271,7 @@ namespace KNmSpargBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -298,7 +298,7 @@ namespace KNmSpargBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -325,7 +325,7 @@ namespace KNmSpargBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -350,7 +350,7 @@ namespace KNmSpargBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -432,11 +432,11 @@ namespace KNmSpargBD
             }
             catch (System.ServiceModel.CommunicationException sce)
             {
-                throw new COMException(sce.GetType().FullName + Message);
+                throw new COMException(sce.GetType().FullName + InactivityMessage);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -458,11 +458,11 @@ namespace KNmSpargBD
             {
                 // The server-date and later calls put two spaces between the type name and the
                 // text; earlier methods put none.
-                throw new COMException(sce.GetType().FullName + "  " + Message);
+                throw new COMException(sce.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -483,11 +483,11 @@ namespace KNmSpargBD
             }
             catch (System.ServiceModel.CommunicationException sce)
             {
-                throw new COMException(sce.GetType().FullName + "  " + Message);
+                throw new COMException(sce.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -514,11 +514,11 @@ namespace KNmSpargBD
             }
             catch (System.ServiceModel.CommunicationException sce)
             {
-                throw new COMException(sce.GetType().FullName + "  " + Message);
+                throw new COMException(sce.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -542,11 +542,11 @@ namespace KNmSpargBD
             }
             catch (System.ServiceModel.CommunicationException sce)
             {
-                throw new COMException(sce.GetType().FullName + "  " + Message);
+                throw new COMException(sce.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -570,11 +570,11 @@ namespace KNmSpargBD
             }
             catch (System.ServiceModel.CommunicationException sce)
             {
-                throw new COMException(sce.GetType().FullName + "  " + Message);
+                throw new COMException(sce.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -627,7 +627,7 @@ namespace KNmSpargBD
             catch (TimeoutException te)
             {
                 // The server may have run the statement before the timeout, so it is not run again.
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception error)
             {
