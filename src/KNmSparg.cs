@@ -368,11 +368,11 @@ namespace KNmSpargBD
                 object[] arr = (object[])p_data_in;
 
                 object[] arr_out;
-                int retga = com.ProgramLogin(arr, out arr_out, out p_txtError);
+                int apoyo = com.ProgramLogin(arr, out arr_out, out p_txtError);
 
                 p_data_out = arr_out;
 
-                return retga;
+                return apoyo;
             }
             catch (System.ServiceModel.FaultException se)
             {
