@@ -382,13 +382,13 @@ namespace KNmSpargBD
             {
                 // The out parameters must be assigned on every path; the boxed 0 stands in for the
                 // output array.
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = sce.Message;
                 return 0;
             }
             catch (TimeoutException te)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = te.Message;
                 return 0;
             }
@@ -532,8 +532,7 @@ namespace KNmSpargBD
             try
             {
                 object[] arr = (object[])pDataIN;
-                int apoyo = com.GenerarRMT(arr);
-                return apoyo;
+                return com.GenerarRMT(arr);
 
             }
             catch (System.ServiceModel.FaultException se)
@@ -561,7 +560,7 @@ namespace KNmSpargBD
             try
             {
                 object[] arr = (object[])pDataIN;
-                com.AsignaEmpresa(arr); ;
+                com.AsignaEmpresa(arr);
 
             }
             catch (System.ServiceModel.FaultException se)
